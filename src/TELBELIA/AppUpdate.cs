@@ -92,6 +92,12 @@ namespace TELBELIA
                 return;
             }
 
+            if (OnComplete != null)
+            {
+                OnComplete();
+                return;
+            }
+
             DialogResult dr = MessageBox.Show("The application has been updated. Start it again");
             System.Windows.Forms.Application.Exit();
         }
