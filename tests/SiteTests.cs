@@ -34,9 +34,10 @@ namespace Tests
         public void HostServesTheDeploymentFiles()
         {
             // The handler lowercases the path it looks up: the site's folder and file names are lowercase.
+            string repository = RepositoryFolder();
             string site = "/tmp/site-" + Guid.NewGuid().ToString("N");
             Directory.CreateDirectory(Path.Combine(site, "bin"));
-            File.Copy(Path.Combine(RepositoryFolder(), "site", "web.config"), Path.Combine(site, "web.config"));
+            File.Copy(Path.Combine(repository, "site", "web.config"), Path.Combine(site, "web.config"));
             File.Copy(typeof(ClickOnceApplicationHandler).Assembly.Location, Path.Combine(site, "bin", "CustomHttpHandlers.dll"));
             byte[] manifest = { 0x3c, 0x61, 0x2f, 0x3e, 0x0a, 0x00, 0xff };
             File.WriteAllBytes(Path.Combine(site, "app.application"), manifest);
@@ -45,7 +46,7 @@ namespace Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Process host = Process.Start("bash", Path.Combine(RepositoryFolder(), "host", "serve") + " " + site + " " + port);
+            Process host = Process.Start("bash", Path.Combine(repository, "host", "serve") + " " + site + " " + port);
             try
             {
                 HttpWebResponse response = null;
