@@ -98,7 +98,7 @@ namespace TELBELIA
                 return;
             }
 
-            DialogResult dr = MessageBox.Show("The application has been updated. Start it again");
+            MessageBox.Show("The application has been updated. Start it again");
             System.Windows.Forms.Application.Exit();
         }
     }
